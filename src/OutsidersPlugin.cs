@@ -797,8 +797,7 @@ public class OutsidersPlugin : BaseUnityPlugin
 
         // Patches are applied only after every prefab and item is registered, so patch code that
         // looks them up by name finds them.
-        var assembly = Assembly.GetExecutingAssembly();
-        _harmony.PatchAll(assembly);
+        _harmony.PatchAll(Assembly.GetExecutingAssembly());
         // The watcher starts last, so a file change cannot trigger a reload while the entries
         // above are still being bound.
         SetupWatcher();
@@ -882,10 +881,9 @@ public class OutsidersPlugin : BaseUnityPlugin
                 description.AcceptableValues, description.Tags);
         var configEntry = Config.Bind(group, name, value, extendedDescription);
 
-        SyncedConfigEntry<T> syncedConfigEntry = ConfigSync.AddConfigEntry(configEntry);
         // With synchronizedSetting false, the entry is still registered with ConfigSync but is not
         // overwritten by server values.
-        syncedConfigEntry.SynchronizedConfig = synchronizedSetting;
+        ConfigSync.AddConfigEntry(configEntry).SynchronizedConfig = synchronizedSetting;
 
         return configEntry;
     }
